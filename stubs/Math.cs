@@ -27,6 +27,7 @@ namespace UnityEngine
         public static Vector3 zero => new(0, 0, 0);
         public static Vector3 forward => new(0, 0, 1);
 
+        public override string ToString() => $"({x}, {y}, {z})";
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized => magnitude > 1e-5f ? new(x / magnitude, y / magnitude, z / magnitude) : zero;
 

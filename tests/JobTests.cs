@@ -111,8 +111,10 @@ public class JobTests
     public void Shoot_KillsTheNearestFromTheThirdCharacterOn()
     {
         var first = Place(-1, 0);
-        Example.Press(KeyCode.LeftArrow);
-        Assert.Equal((9, 0, 1), (BatteriesLit, Count("Laser(Clone)"), Count("LaserSound(Clone)")));
+        Example.Press(KeyCode.LeftArrow, 0.1);
+        Assert.Equal((0, 1), (Count("Laser(Clone)"), Count("LaserSound(Clone)")));
+        Example.Run(0.5);
+        Assert.Equal(9, BatteriesLit);
         Play(KeyCode.LeftArrow, 9);
         Example.Run(2);
         Round(1, 0);
@@ -250,6 +252,14 @@ public class JobTests
             Play(KeyCode.DownArrow, 10);
             Example.Run(2);
         }
+
+        Text.I.Show("One.");
+        Example.Run(0.5);
+        Text.I.Show("Two.");
+        Assert.Equal("", label.text);
+        Assert.InRange(panel.anchoredPosition.y, -600, -597);
+        Example.Run(3);
+        Assert.Equal("Two.", label.text);
     }
 
     [Fact]
@@ -330,43 +340,44 @@ public class JobTests
     [Fact]
     public void Camera_EasesToFitTheArenaAsItGrows()
     {
-        void AssertFits()
+        (float size, Vector3 position) Fit()
         {
             float minX = Tiles.Min(t => t.x), maxX = Tiles.Max(t => t.x), minY = Tiles.Min(t => t.y), maxY = Tiles.Max(t => t.y);
-            var size = Mathf.Max((Mathf.Abs(minX) + Mathf.Abs(maxX)) / 3.3f + 2f, (Mathf.Abs(minY) + Mathf.Abs(maxY)) / 2f + 2f);
-            Assert.Equal(size, Camera.main.orthographicSize, 3);
-            Assert.True(Vector3.Distance(new Vector3((maxX + minX) / 3.3f, (maxY + minY) / 2f + 0.8f, -10), Camera.main.transform.position) < 0.001f);
+            return (Mathf.Max((Mathf.Abs(minX) + Mathf.Abs(maxX)) / 3.3f + 2f, (Mathf.Abs(minY) + Mathf.Abs(maxY)) / 2f + 2f),
+                new Vector3((maxX + minX) / 3.3f, (maxY + minY) / 2f + 0.8f, -10));
         }
+        Assert.InRange(Camera.main.orthographicSize - Fit().size, 0.01f, 0.1f);
         Example.Run(2);
-        AssertFits();
+        Assert.Equal(Fit().size, Camera.main.orthographicSize, 3);
         Round(0, 0);
         Round(0, 0);
         Example.Run(2);
-        AssertFits();
+        Assert.Equal(Fit().size, Camera.main.orthographicSize, 3);
+        Assert.True(Vector3.Distance(Fit().position, Camera.main.transform.position) < 0.001f);
     }
 
     [Fact]
     public void Shots_ComeBeforeMovesAndDeathsAfterEveryShot()
     {
-        Round(-1, 1);
+        Round(0, 1);
+        Round(0, 1);
         Round(-1, 1);
         Place(1, 1);
         Example.Press(KeyCode.LeftArrow);
-        Assert.True(Characters.Take(2).All(c => c.CurrentState.dead));
+        Assert.Equal(new[] { true, true, false, false }, Characters.Select(c => c.CurrentState.dead));
         Play(KeyCode.DownArrow, 9);
         Example.Run(3);
 
         // The clone's replayed shot comes before the new character's step out of its way.
-        var fourth = Place(0, 1);
+        var fifth = Place(0, 1);
         Example.Press(KeyCode.S);
-        Assert.Equal((true, new Vector3(0, 1, 0)), (fourth.CurrentState.dead, fourth.CurrentState.position));
-        Assert.False(Characters.Take(2).Any(c => c.CurrentState.dead));
+        Assert.Equal((true, new Vector3(0, 1, 0)), (fifth.CurrentState.dead, fifth.CurrentState.position));
         Example.Run(3);
         Assert.Equal(2, TimeManager.i.health);
 
         // Hit by the new character, the clone still fires its shot of that tick.
         Place(1, -1);
         Example.Press(KeyCode.UpArrow);
-        Assert.Equal(new[] { true, true, true, false }, Characters.Select(c => c.CurrentState.dead));
+        Assert.Equal(new[] { true, true, false, true, false }, Characters.Select(c => c.CurrentState.dead));
     }
 }
