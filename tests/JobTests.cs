@@ -49,11 +49,12 @@ public class JobTests
     }
 
     /// <summary>A whole round standing still, shooting up, then the rewind.</summary>
-    static void Round(int x, int y)
+    static CharacterActionManager Round(int x, int y)
     {
-        Place(x, y);
+        var character = Place(x, y);
         Play(KeyCode.UpArrow, 10);
         Example.Run(3);
+        return character;
     }
 
     [Fact]
@@ -246,7 +247,7 @@ public class JobTests
         Example.Run(2);
         foreach (var start in new[] { "Nailed it!", "Shit, the watch", "Did I just" })
         {
-            Place((int)Find("Cursor(Clone)").transform.position.x, (int)Find("Cursor(Clone)").transform.position.y);
+            Example.Press(KeyCode.Space);
             Example.Run(4);
             Assert.StartsWith(start, label.text);
             Play(KeyCode.DownArrow, 10);
@@ -317,9 +318,7 @@ public class JobTests
     [Fact]
     public void CharacterLook_ClonesTintedAndNumberedDeadFramesOnce()
     {
-        var first = Place(-1, 0);
-        Play(KeyCode.UpArrow, 10);
-        Example.Run(3);
+        var first = Round(-1, 0);
         Round(0, -1);
         Place(1, 0);
         var tint = new Color(0.5f, 1, 1, 0.8f);
