@@ -96,23 +96,26 @@ public static class Example
         var time = new GameObject("TimeManager", typeof(TimeManager)).GetComponent<TimeManager>();
         time.playerSpawner = cursor;
         time.laserSoundPrefab = laserSound;
-        time.winconditiontext = Label("Round", "Round", 0, 500);
-        time.gameover = Label("Game over", "Game over", 0, 0);
-        time.congratulationstext = Label("Congratulations", "Congratulations", 0, 0);
-        time.tut1 = Label("Tutorial 1", "Tutorial 1", 0, -300).gameObject;
-        time.tut2 = Label("Tutorial 2", "Tutorial 2", 0, -300).gameObject;
+        // An overlay canvas: the UI's positions are screen pixels, its centre the screen's centre.
+        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        time.winconditiontext = Label("Round", "Round", 0, 500, canvas);
+        time.gameover = Label("Game over", "Game over", 0, 0, canvas);
+        time.congratulationstext = Label("Congratulations", "Congratulations", 0, 0, canvas);
+        time.tut1 = Label("Tutorial 1", "Tutorial 1", 0, -300, canvas).gameObject;
+        time.tut2 = Label("Tutorial 2", "Tutorial 2", 0, -300, canvas).gameObject;
 
-        var panel = new GameObject("Message", typeof(RectTransform), typeof(AudioSource), typeof(Text));
+        var panel = Child(new GameObject("Message", typeof(RectTransform), typeof(AudioSource), typeof(Text)), canvas);
         var message = panel.GetComponent<Text>();
         message.rectTransform = (RectTransform)panel.transform;
-        message.rectTransform.position = new Vector3(0, -400, 0);
+        message.rectTransform.anchoredPosition = new Vector2(0, -400);
         message.rectTransform.sizeDelta = new Vector2(1600, 200);
         message.typingAudio = panel.GetComponent<AudioSource>();
-        message.textMeshPro = Child(Label("Text", "Message", 0, 0).gameObject, panel).GetComponent<TextMeshProUGUI>();
-        message.textMeshProSkip = Child(Label("Skip", "Skip", 700, -50).gameObject, panel).GetComponent<TextMeshProUGUI>();
+        message.textMeshPro = Label("Text", "Message", 0, 0, panel);
+        message.textMeshProSkip = Label("Skip", "Skip", 700, -50, panel);
 
-        var batteries = new GameObject("Batteries", typeof(RectTransform));
-        batteries.transform.position = new Vector3(-900, 500, 0);
+        var batteries = Child(new GameObject("Batteries", typeof(RectTransform)), canvas);
+        batteries.transform.localPosition = new Vector3(-900, 500, 0);
         Sprite on = Art("battery on"), off = Art("battery off");
         for (int i = 0; i < 10; i++)
         {
@@ -125,8 +128,8 @@ public static class Example
 
         for (int health = 1; health <= 3; health++)
         {
-            var clock = new GameObject($"Clock {health}", typeof(RectTransform), typeof(Image), typeof(UIClock)).GetComponent<UIClock>();
-            clock.transform.position = new Vector3(600 + 100 * health, 500, 0);
+            var clock = Child(new GameObject($"Clock {health}", typeof(RectTransform), typeof(Image), typeof(UIClock)), canvas).GetComponent<UIClock>();
+            clock.transform.localPosition = new Vector3(600 + 100 * health, 500, 0);
             clock.image = clock.GetComponent<Image>();
             clock.image.sprite = Art("clock");
             clock.health = health;
@@ -150,10 +153,10 @@ public static class Example
         return piece;
     }
 
-    static TextMeshProUGUI Label(string name, string text, float x, float y)
+    static TextMeshProUGUI Label(string name, string text, float x, float y, GameObject parent)
     {
-        var label = new GameObject(name, typeof(RectTransform), typeof(TextMeshProUGUI));
-        label.transform.position = new Vector3(x, y, 0);
+        var label = Child(new GameObject(name, typeof(RectTransform), typeof(TextMeshProUGUI)), parent);
+        label.transform.localPosition = new Vector3(x, y, 0);
         label.GetComponent<TextMeshProUGUI>().text = text;
         return label.GetComponent<TextMeshProUGUI>();
     }

@@ -30,7 +30,7 @@ public class Text : MonoBehaviour
     void Awake()
     {
         I = this;
-        inY = rectTransform.position.y;
+        inY = rectTransform.anchoredPosition.y;
         // The hidden position sits one panel height below the shown position.
         outY = inY - rectTransform.sizeDelta.y;
 
@@ -41,7 +41,7 @@ public class Text : MonoBehaviour
     void ResetValues()
     {
         textMeshPro.text = "";
-        rectTransform.position = new Vector3(0, outY, 0);
+        rectTransform.anchoredPosition = new Vector3(0, outY, 0);
     }
     
     void Update()

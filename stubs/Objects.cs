@@ -98,15 +98,15 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
-    /// <summary>One canvas at scale 1: the anchored position is the position's x and y.</summary>
+    /// <summary>Anchored at its parent's centre: the anchored position is the local position's x and y.</summary>
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta;
 
         public Vector2 anchoredPosition
         {
-            get => position;
-            set => position = new Vector3(value.x, value.y, position.z);
+            get => localPosition;
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
     }
 

@@ -69,7 +69,7 @@ public class JobTests
         var screen = Example.ScreenText();
         Assert.Contains("ROUND 0/20", screen);
         Assert.Equal(10, BatteriesLit);
-        Assert.Equal(3, Engine.Objects.Count(o => o.name.StartsWith("Clock") && o.transform.position.y == 500));
+        Assert.Equal(3, Engine.Objects.Count(o => o.name.StartsWith("Clock") && ((RectTransform)o.transform).anchoredPosition.y == 500));
         Assert.InRange(Camera.main.orthographicSize, 2.9f, 3.6f);
     }
 
@@ -180,7 +180,7 @@ public class JobTests
             Assert.Equal(health, TimeManager.i.health);
             Assert.Equal(3, Characters.Length);
             Assert.Contains("ROUND 3/20", Example.ScreenText());
-            Assert.True(Find("Clock 3").transform.position.y < 400);
+            Assert.True(((RectTransform)Find("Clock 3").transform).anchoredPosition.y < 400);
         }
         Assert.Contains("Game over", Example.ScreenText());
         Example.Press(KeyCode.Space);
@@ -238,7 +238,7 @@ public class JobTests
             Assert.InRange(label.text.Length, before.Length, before.Length + 1);
             if (label.text.Length > before.Length) Assert.True(Text.I.typingAudio.isPlaying);
         }
-        Assert.Equal(-400, panel.anchoredPosition.y);
+        Assert.Equal(new Vector2(0, -400), panel.anchoredPosition);
         Assert.Equal(first, label.text);
         Example.Run(4);
         Assert.Equal(-600, panel.anchoredPosition.y);
