@@ -110,7 +110,7 @@ public class LevelManager : MonoBehaviour
 
         var camPos = Camera.main.transform.position;
         // Centres on the extents, raised 0.8 on Y.
-        targetPosition = new Vector3((maxX + minX) / 3.3f, (maxY + minY) / 2f + 0.8f, camPos.z);
+        targetPosition = new Vector3((maxX + minX) / 2f, (maxY + minY) / 2f + 0.8f, camPos.z);
 
         callbackActions?.Invoke(tiles);
     }

@@ -343,7 +343,7 @@ public class JobTests
         {
             float minX = Tiles.Min(t => t.x), maxX = Tiles.Max(t => t.x), minY = Tiles.Min(t => t.y), maxY = Tiles.Max(t => t.y);
             return (Mathf.Max((Mathf.Abs(minX) + Mathf.Abs(maxX)) / 3.3f + 2f, (Mathf.Abs(minY) + Mathf.Abs(maxY)) / 2f + 2f),
-                new Vector3((maxX + minX) / 3.3f, (maxY + minY) / 2f + 0.8f, -10));
+                new Vector3((maxX + minX) / 2f, (maxY + minY) / 2f + 0.8f, -10));
         }
         Assert.InRange(Camera.main.orthographicSize - Fit().size, 0.01f, 0.1f);
         Example.Run(2);
