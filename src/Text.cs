@@ -81,7 +81,7 @@ public class Text : MonoBehaviour
             float pause = 0;
             if(text[i] == '.')
                 pause = 1;
-            if(text[i] == '.')
+            if(text[i] == ',')
                 pause = 0.5f;
             if(text[i] == ' ')
                 pause = 0.02f;
