@@ -18,12 +18,12 @@ public class Offset : MonoBehaviour
     
     private void Awake()
     {
-        material = new Material(meshRenderer.materials[0]);
-        meshRenderer.materials[0] = material;
+        material = new Material(meshRenderer.sharedMaterial);
+        meshRenderer.sharedMaterial = material;
         Color color = colors[UnityEngine.Random.Range(0, colors.Length)];
 
         // Only the hue is randomised. The material's own alpha is kept.
-        meshRenderer.materials[0].color = new Color(color.r, color.g, color.b, meshRenderer.materials[0].color.a);
+        material.color = new Color(color.r, color.g, color.b, material.color.a);
         // Drift is at most 0.05 UV units per second on each axis.
         speed = new Vector2(UnityEngine.Random.Range(-0.05f, 0.05f), UnityEngine.Random.Range(-0.05f, 0.05f));
         offset = new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f));
@@ -36,7 +36,7 @@ public class Offset : MonoBehaviour
     {
         offset += speed * Time.deltaTime;
 
-        meshRenderer.materials[0].SetTextureOffset("_MainTex", offset);
+        material.SetTextureOffset("_MainTex", offset);
 
         // Fills the view. Width follows the aspect ratio, so size 5, scale.z 1 and 16:9 give 8.9
         // by 5.

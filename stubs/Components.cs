@@ -72,6 +72,7 @@ namespace UnityEngine
     public class MeshRenderer : Behaviour
     {
         public Material[] materials;
+        public Material sharedMaterial { get => materials[0]; set => materials[0] = value; }
     }
 
     public class AudioSource : Behaviour
