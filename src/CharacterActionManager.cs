@@ -80,11 +80,11 @@ public class CharacterActionManager : MonoBehaviour
     /// Returns true only if an action ran. It returns false when dead, when the history ends before
     /// this tick (an earlier run was shorter), or when the action belongs to the other pass.
     /// </summary>
-    public bool DoAction(bool beforeShoot, int time)
+    public bool DoAction(bool shootingPass, int time)
     {
         if (CurrentState.dead) return false;
         if (actionHistory.Count <= time) return false;
-        if (beforeShoot != actionHistory[time].afterShoot) return false;
+        if (shootingPass != actionHistory[time].shootingPass) return false;
         actionHistory[time].action(this);
         return true;
     }
