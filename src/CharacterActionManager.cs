@@ -38,18 +38,18 @@ public class CharacterActionManager : MonoBehaviour
         new CharacterAction(true, c => c.Shoot(Vector2.left), KeyCode.LeftArrow),
     };
 
-    public void Move(Vector3 v2)
+    public void Move(Vector3 direction)
     {
         Instantiate(moveSoundPrefab, Vector3.zero, Quaternion.identity);
         // Steps one tile. A step off the arena is undone, but it still plays the sound and uses up
         // the tick.
-        this.CurrentState.position += v2.normalized;
+        this.CurrentState.position += direction.normalized;
         if (!LevelManager.i.tiles.Contains(CurrentState.position))
         {
-            CurrentState.position -= v2.normalized;
+            CurrentState.position -= direction.normalized;
         }
         // Vertical moves keep the last facing.
-        if (v2.x != 0) spriteRenderer.flipX = v2.x < 0;
+        if (direction.x != 0) spriteRenderer.flipX = direction.x < 0;
     }
 
     /// <summary>
@@ -89,12 +89,12 @@ public class CharacterActionManager : MonoBehaviour
         return true;
     }
 
-    public void Shoot(Vector3 v2)
+    public void Shoot(Vector3 direction)
     {
         // A gunless shot still used its tick, because PlayerInput recorded it.
         if (!hasGun) return;
         
-        var hit = GetOtherInPointingDirection(v2);
+        var hit = GetOtherInPointingDirection(direction);
         if (hit != null)
         {
             foreach (var character in hit)
@@ -105,7 +105,7 @@ public class CharacterActionManager : MonoBehaviour
             }
         }
         // The beam ends at the first target, or 100 units out when nothing is hit.
-        Instantiate(laser).GetComponent<Laser>().Setup(CurrentState.position, hit == null || hit.Length < 1 ? CurrentState.position + v2 * 100f : hit[0].CurrentState.position);
+        Instantiate(laser).GetComponent<Laser>().Setup(CurrentState.position, hit == null || hit.Length < 1 ? CurrentState.position + direction * 100f : hit[0].CurrentState.position);
     }
 
     public void Die()
