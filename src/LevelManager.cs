@@ -95,7 +95,7 @@ public class LevelManager : MonoBehaviour
         tiles.Add(pos);
         // Each tile subscribes, then all tiles re-evaluate their walls with the new neighbour
         // included.
-        callbackActions += Instantiate(tilePrefab, tiles.Last(), Quaternion.identity).GetComponent<Tile>().SubToPew;
+        callbackActions += Instantiate(tilePrefab, tiles.Last(), Quaternion.identity).GetComponent<Tile>().UpdateWalls;
 
         if (pos.y > maxY) maxY = pos.y;
         if (pos.y < minY) minY = pos.y;

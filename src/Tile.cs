@@ -13,7 +13,7 @@ class Tile : MonoBehaviour
     /// Called with the full tile list each time any tile is added. It recomputes this tile's wall
     /// art.
     /// </summary>
-    public void SubToPew(List<Vector2> tiles)
+    public void UpdateWalls(List<Vector2> tiles)
     {
         // Clear all variants first, so at most one stays active after the arena changes.
         wall.SetActive(false);
