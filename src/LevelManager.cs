@@ -53,13 +53,13 @@ public class LevelManager : MonoBehaviour
 
     public void AddRandom()
     {
-        bool dead = true;
+        bool taken = true;
 
         Vector2 target = Vector2.zero;
         
         // Steps from a random tile to a random neighbour until it reaches an empty cell. A finite
         // arena always has an empty neighbour, so the loop ends.
-        while (dead)
+        while (taken)
         {
             target = tiles[UnityEngine.Random.Range(0, tiles.Count)];
 
@@ -79,11 +79,11 @@ public class LevelManager : MonoBehaviour
                     break;
             }
 
-            dead = false;
+            taken = false;
             
             if (tiles.Contains(target))
             {
-                dead = true;
+                taken = true;
             }
         }
         
