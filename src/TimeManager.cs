@@ -122,13 +122,13 @@ public class TimeManager : MonoBehaviour
         // The newest character dying fails the round.
         if (characters.First().CurrentState.dead)
         {
-            characters.ToList().ForEach(c => c.GetComponent<CharacterActionManager>().isClone = true);
+            characters.ToList().ForEach(c => c.isClone = true);
             
             yield return Failure();
         }
         else if (currentTime >= TimeBeforeReset)
         {
-            characters.ToList().ForEach(c => c.GetComponent<CharacterActionManager>().isClone = true);
+            characters.ToList().ForEach(c => c.isClone = true);
             // More than three living characters at the end of the round is a failure.
             if (characters.Where(c => !c.CurrentState.dead).Count() > 3)
             {
