@@ -15,10 +15,7 @@ public class CharacterSpawner : MonoBehaviour
         // other round.
         if (TimeManager.charactersSpawned % 2 == 0)
         {
-            for (int i = 0; i < 1; i++)
-            {
-                LevelManager.i.AddRandom();
-            }
+            LevelManager.i.AddRandom();
         }
     }
 
