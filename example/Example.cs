@@ -86,7 +86,7 @@ public static class Example
         camera.transform.position = new Vector3(0, 0, -10);
 
         var background = new GameObject("Background", typeof(MeshRenderer), typeof(Offset));
-        background.GetComponent<MeshRenderer>().materials = new[] { new Material { color = new Color(1, 1, 1, 0.5f) } };
+        background.GetComponent<MeshRenderer>().sharedMaterial = new Material { color = new Color(1, 1, 1, 0.5f) };
         background.GetComponent<Offset>().meshRenderer = background.GetComponent<MeshRenderer>();
 
         var level = new GameObject("LevelManager", typeof(LevelManager)).GetComponent<LevelManager>();
@@ -193,7 +193,7 @@ public static class Example
         if (o.GetComponent<TextMeshProUGUI>() is { enabled: true } ui) shows.Add($"text \"{ui.text}\"");
         if (o.GetComponent<Image>() is { } image) shows.Add("image " + image.sprite?.name);
         if (o.GetComponent<MeshRenderer>() is { enabled: true } mesh)
-            shows.Add($"color {Rgba(mesh.materials[0].color)}, offset " + F("{0:0.00} {1:0.00}", mesh.materials[0].mainTextureOffset.x, mesh.materials[0].mainTextureOffset.y));
+            shows.Add($"color {Rgba(mesh.sharedMaterial.color)}, offset " + F("{0:0.00} {1:0.00}", mesh.sharedMaterial.mainTextureOffset.x, mesh.sharedMaterial.mainTextureOffset.y));
         if (o.GetComponent<Camera>() is { } camera) shows.Add(F("size {0:0.00}", camera.orthographicSize));
         if (o.GetComponent<AudioSource>() is { } audio && audio.pitch != 1) shows.Add(F("pitch {0:0.00}", audio.pitch));
         if (shows.Count == 0 && children == "") return "";

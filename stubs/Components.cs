@@ -71,8 +71,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Behaviour
     {
-        public Material[] materials;
-        public Material sharedMaterial { get => materials[0]; set => materials[0] = value; }
+        public Material sharedMaterial;
     }
 
     public class AudioSource : Behaviour

@@ -285,7 +285,7 @@ public class JobTests
     public void Background_TintsDriftsAndFillsTheCameraView()
     {
         var background = Find("Background");
-        var material = background.GetComponent<MeshRenderer>().materials[0];
+        var material = background.GetComponent<MeshRenderer>().sharedMaterial;
         Assert.Contains(material.color with { a = 1 }, new[] { Color.red, Color.blue, Color.yellow });
         Assert.Equal(0.5f, material.color.a);
         var offset = material.mainTextureOffset;
